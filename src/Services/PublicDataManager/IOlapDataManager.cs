@@ -1,5 +1,4 @@
 using System;
-using MPesa2PaymentPlugin.Models.OLAP;
 using Brarovo.Front.Api.Devices;
 
 namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Services.PublicDataManager
