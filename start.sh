@@ -16,7 +16,7 @@ dotnet stubs/MPesaServer/bin/Debug/net10.0/MPesaServer.dll --urls "$URL" --Short
   --WalletBalance "${MPESA_WALLET_BALANCE:-1000}" >mpesa-server.log 2>&1 &
 SERVER=$!
 trap 'kill $SERVER' EXIT
-until curl -s -o /dev/null "$URL"; do sleep 0.2; done
+until curl -s -o /dev/null "$URL"; do kill -0 $SERVER; sleep 0.2; done
 
 MPesa2__DarajaUrl=$URL MPesa2__IcsUrl=$URL MPesa2__CallbackUrl="${URL}callback" MPesa2__BusinessShortCode=$SHORT_CODE \
 MPesa2__ConsumerKey=$CONSUMER_KEY MPesa2__ConsumerSecret=$CONSUMER_SECRET MPesa2__PassKey=$PASS_KEY \
