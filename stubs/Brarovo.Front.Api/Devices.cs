@@ -55,9 +55,9 @@ namespace Brarovo.Front.Api.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public class PluginLicenseModuleIdAttribute : Attribute
     {
-        public PluginLicenseModuleIdAttribute(int moduleId) => ModuleId = moduleId;
-
-        public int ModuleId { get; }
+        public PluginLicenseModuleIdAttribute(int moduleId)
+        {
+        }
     }
 }
 
