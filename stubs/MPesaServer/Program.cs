@@ -83,11 +83,9 @@ namespace MPesaServer
             lock (_lock) _pushes[id] = new Push { Phone = (string)body["PhoneNumber"], Amount = (decimal)body["Amount"] };
             return Json(new
             {
-                MerchantRequestID = Guid.NewGuid().ToString("N"),
                 CheckoutRequestID = id,
                 ResponseCode = "0",
-                ResponseDescription = "Success. Request accepted for processing",
-                CustomerMessage = "Success. Request accepted for processing"
+                ResponseDescription = "Success. Request accepted for processing"
             });
         }
 
@@ -144,7 +142,6 @@ namespace MPesaServer
             }
             return Json(new
             {
-                OriginatorCoversationID = Guid.NewGuid().ToString("N"),
                 ResponseCode = "0",
                 ResponseDescription = "Accept the service request successfully.",
                 payment.TransID
@@ -202,7 +199,7 @@ namespace MPesaServer
         }
 
         private static IResult Error(int status, string message) =>
-            Json(new { requestId = Guid.NewGuid().ToString("N"), errorCode = $"{status}.002.02", errorMessage = message }, status);
+            Json(new { errorMessage = message }, status);
 
         private static IResult Json(object value, int status = 200) =>
             Results.Content(JsonConvert.SerializeObject(value), "application/json", Encoding.UTF8, status);
