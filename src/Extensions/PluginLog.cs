@@ -83,7 +83,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Extensions
         /// <param name="filename">Файл, в котором вызван метод.</param>
         public static void DebugError(this ILog log, string text, Exception ex, [CallerMemberName] string functionName = "",
             [CallerLineNumber] long lineNumber = 0, [CallerFilePath] string filename = "") =>
-            LogMessage(BaseMessage(functionName, lineNumber, filename), $"{text}: ERROR: {ex.Message}{Environment.NewLine}{ex.InnerException?.Message}" +
+            LogMessage(BaseMessage(functionName, lineNumber, filename), $"{text}: ERROR: {ex?.Message}{Environment.NewLine}{ex?.InnerException?.Message}" +
                 $"{Environment.NewLine} StackTrace: {ex?.StackTrace}", log.Error);
 
         /// <summary>
