@@ -98,11 +98,11 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Processors
 		public void ReturnPayment(decimal sum, Guid? orderId, Guid paymentTypeId, Guid transactionId, IPointOfSale pointOfSale,
 			IUser cashier, IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context)
 		{
-			PluginLog.DebugInfo(PluginContext.Log, $"Return payment for order #{orderId}");
+			PluginContext.Log.DebugInfo($"Return payment for order #{orderId}");
 
 			// Не возвращаем деньги при возврате оплаты.
 			// Кассир или менеджер производит возврат вручную (наличными или на счет M-PESA).
-			PluginLog.DebugInfo(PluginContext.Log, "Cashier or manager performs refund manually (cash or via M-PESA account)");
+			PluginContext.Log.DebugInfo("Cashier or manager performs refund manually (cash or via M-PESA account)");
 		}
 
 		public void ReturnPaymentSilently(decimal sum, Guid? orderId, Guid paymentTypeId, Guid transactionId, IPointOfSale pointOfSale, IUser cashier, IReceiptPrinter printer, IPaymentDataContext context) =>

@@ -45,7 +45,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Processors
             IPointOfSale pointOfSale, IUser cashier, IOperationService operationService,
             IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context)
         {
-            PluginLog.StartMethod(PluginContext.Log);
+            PluginContext.Log.StartMethod();
 
             // Failures already come from the manager as PaymentActionFailedException.
             ICSResponse transaction = _mPesaManager.C2BPayment(sum, viewManager, order.Id);

@@ -55,7 +55,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Processors
             IPointOfSale pointOfSale, IUser cashier, IOperationService operationService,
             IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context)
         {
-            PluginLog.StartMethod(PluginContext.Log);
+            PluginContext.Log.StartMethod();
 
             // The phone dialog is outside the try. Its cancel exception therefore propagates as it
             // is and is not logged as an express failure.
@@ -75,7 +75,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Processors
             }
             catch (Exception e)
             {
-                PluginLog.DebugError(PluginContext.Log, $"Express payment failed", e);
+                PluginContext.Log.DebugError("Express payment failed", e);
                 // Only the message reaches the cashier. The stack trace survives only in the log
                 // line above.
                 throw new PaymentActionFailedException(e.Message);
