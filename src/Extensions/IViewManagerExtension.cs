@@ -47,7 +47,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Extensions
                 // "1234" shows an error and asks again.
                 var lastDigits = result.Number.ToString();
                 if (lastDigits.Length == count)
-                    return result.Number.ToString();
+                    return lastDigits;
 
                 viewManager.ShowOkPopup(Language.IncorrectInput, string.Format(Language.ErrLastDigitsCount, count));
             }

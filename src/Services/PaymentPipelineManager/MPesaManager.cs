@@ -43,16 +43,12 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Services.PaymentPipelineManager
 
         public ICSResponse C2BPayment(decimal amount, IViewManager viewManager, Guid orderId)
         {
-            var SearchTransactionPipeline = _searchFactory.GetC2BPipeline(amount, viewManager);
-
-            return GetTransaction(SearchTransactionPipeline, orderId);
+            return GetTransaction(_searchFactory.GetC2BPipeline(amount, viewManager), orderId);
         }
 
         public ICSResponse ExpressPayment(decimal amount, string phone, IViewManager viewManager, Guid orderId)
         {
-            var SearchTransactionPipeline = _searchFactory.GetExpressPipeline(amount, phone, viewManager);
-
-            return GetTransaction(SearchTransactionPipeline, orderId);
+            return GetTransaction(_searchFactory.GetExpressPipeline(amount, phone, viewManager), orderId);
         }
 
         /// <summary>
@@ -90,11 +86,11 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Services.PaymentPipelineManager
         /// The first scenario that returns a response wins and its details are stored for the
         /// receipt.
         /// </summary>
-        private ICSResponse GetTransaction(IEnumerable<ISearchScenario> SearchTransactionPipeline, Guid orderId)
+        private ICSResponse GetTransaction(IEnumerable<ISearchScenario> searchTransactionPipeline, Guid orderId)
         {
             PluginContext.Log.StartMethod();
 
-            foreach (var scenario in SearchTransactionPipeline)
+            foreach (var scenario in searchTransactionPipeline)
             {
                 try
                 {
