@@ -28,7 +28,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Extensions
 			// registration happens.
 			subscriptions.Add(DIContainer.Instance);
 			subscriptions.Add(notificationService.CurrentCultureChanged.Subscribe(
-				xc => ReinitializeCultureSubscribe(xc.Item1, xc.Item2)));
+				cultures => ReinitializeCultureSubscribe(cultures.Item1, cultures.Item2)));
 
 			// Регистрация провайдеров
 			DIContainer.Instance.ServiceHost.Services.GetServices<IPaymentProcessor>();
