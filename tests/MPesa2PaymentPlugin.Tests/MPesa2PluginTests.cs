@@ -17,10 +17,10 @@ using Xunit.Sdk;
 namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Tests
 {
     /// <summary>
-    /// The jobs J1 to J7 through the plug-in as the host stand-in loads it. The DI container is one
-    /// per process, so the tests run in the order of their names and the unload (J7) comes last.
+    /// The plug-in's jobs through the plug-in as the host stand-in loads it. The DI container is one
+    /// per process, so the tests run in the order they are written and the unload comes last.
     /// </summary>
-    [TestCaseOrderer("Brarovo.Front.Api.MPesa2PaymentPlugin.Tests.ByNameOrderer", "MPesa2PaymentPlugin.Tests")]
+    [TestCaseOrderer("Brarovo.Front.Api.MPesa2PaymentPlugin.Tests.DeclarationOrderer", "MPesa2PaymentPlugin.Tests")]
     public class MPesa2PluginTests(PluginFixture host) : IClassFixture<PluginFixture>
     {
         private const string C2B = "MPesaC2BPayment";
@@ -48,7 +48,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Tests
             host.Operations.CustomData.Values.Any(v => details.All(d => v.Contains($"\"{d}\"")));
 
         [Fact]
-        public void J1_Load_RegistersEnabledPaymentSystemsChequeProcessorAndCultureSubscription()
+        public void Load_RegistersEnabledPaymentSystemsChequeProcessorAndCultureSubscription()
         {
             Assert.Equal([(C2B, "M-Pesa C2B payment"), (Express, "M-Pesa Express payment")],
                 host.Operations.PaymentSystems.Select(p => (p.PaymentSystemKey, p.PaymentSystemName)));
@@ -57,7 +57,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Tests
         }
 
         [Fact]
-        public void J1_DisabledPaymentSystem_RegistersNothing()
+        public void DisabledPaymentSystem_RegistersNothing()
         {
             using var c2b = new C2BPayment(new SettingsService { EnableC2B = false }, null);
 
@@ -65,7 +65,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Tests
         }
 
         [Fact]
-        public void J2_C2B_FoundByAmount_ReportsTransactionAndStoresDetails()
+        public void C2B_FoundByAmount_ReportsTransactionAndStoresDetails()
         {
             string transactionId = host.CustomerPays("254711000101", 101);
 
@@ -74,7 +74,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Tests
         }
 
         [Fact]
-        public void J2_C2B_SeveralMatches_AsksLastDigitsUntilTheirCountIsRight()
+        public void C2B_SeveralMatches_AsksLastDigitsUntilTheirCountIsRight()
         {
             host.CustomerPays("254711000111", 102);
             string transactionId = host.CustomerPays("254711000222", 102);
@@ -84,7 +84,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Tests
         }
 
         [Fact]
-        public void J2_C2B_NotFound_ShowsTheGatewayReason()
+        public void C2B_NotFound_ShowsTheGatewayReason()
         {
             var error = Assert.Throws<PaymentActionFailedException>(() => Pay(C2B, 103, host.Operations.CreateOrder()));
 
@@ -92,7 +92,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Tests
         }
 
         [Fact]
-        public void J2_C2B_EveryScenarioFailing_AsksForTheManagerAndClearsTheOrderDetails()
+        public void C2B_EveryScenarioFailing_AsksForTheManagerAndClearsTheOrderDetails()
         {
             var order = host.Operations.CreateOrder();
             string firstTransactionId = host.CustomerPays("254711000104", 104);
@@ -108,7 +108,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Tests
         }
 
         [Fact]
-        public void J3_Express_Accepted_ReportsCheckoutRequestAndStoresDetails()
+        public void Express_Accepted_ReportsCheckoutRequestAndStoresDetails()
         {
             var context = Pay(Express, 300, host.Operations.CreateOrder(), "+254722000001\n");
 
@@ -117,7 +117,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Tests
         }
 
         [Fact]
-        public void J3_Express_DeclinedOrPhoneCancelled_ShowsWhy()
+        public void Express_DeclinedOrPhoneCancelled_ShowsWhy()
         {
             var declined = Assert.Throws<PaymentActionFailedException>(() => Pay(Express, 5000, host.Operations.CreateOrder(), "254722000002\n"));
             var cancelled = Assert.Throws<PaymentActionFailedException>(() => Pay(Express, 10, host.Operations.CreateOrder(), "\n"));
@@ -127,7 +127,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Tests
         }
 
         [Fact]
-        public void J4_Receipt_AttachesStoredDetailsAsPublicExtData_AndLeavesOrdersWithoutDetailsAlone()
+        public void Receipt_AttachesStoredDetailsAsPublicExtData_AndLeavesOrdersWithoutDetailsAlone()
         {
             string transactionId = host.CustomerPays("254711000106", 106);
             var paid = host.Operations.CreateOrder();
@@ -144,7 +144,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Tests
         }
 
         [Fact]
-        public void J5_Return_IsAcceptedAndLogged()
+        public void Return_IsAcceptedAndLogged()
         {
             var order = host.Operations.CreateOrder();
 
@@ -154,7 +154,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Tests
         }
 
         [Fact]
-        public void J6_CultureChange_TakesTheAnnouncedCultureElseTheTerminals()
+        public void CultureChange_TakesTheAnnouncedCultureElseTheTerminals()
         {
             var french = CultureInfo.GetCultureInfo("fr-FR");
 
@@ -166,7 +166,7 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Tests
         }
 
         [Fact]
-        public void J7_Unload_UnregistersPaymentSystemsAndStopsTheDIHost()
+        public void Unload_UnregistersPaymentSystemsAndStopsTheDIHost()
         {
             host.Plugin.Dispose();
 
@@ -176,11 +176,11 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin.Tests
     }
 
     /// <summary>
-    /// Orders the tests of a class by their names.
+    /// Orders the tests of a class as they are written.
     /// </summary>
-    public class ByNameOrderer : ITestCaseOrderer
+    public class DeclarationOrderer : ITestCaseOrderer
     {
         public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase =>
-            testCases.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
+            testCases.OrderBy(t => ((IReflectionMethodInfo)t.TestMethod.Method).MethodInfo.MetadataToken);
     }
 }
