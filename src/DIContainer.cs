@@ -26,9 +26,9 @@ namespace Brarovo.Front.Api.MPesa2PaymentPlugin
         internal static DIContainer Instance => _instance ?? (_instance = new DIContainer());
         private DIContainer()
         {
-            var host = Host.CreateDefaultBuilder();
-            host.ConfigureServices(RegisterServices);
-            ServiceHost = host.Build();
+            var hostBuilder = Host.CreateDefaultBuilder();
+            hostBuilder.ConfigureServices(RegisterServices);
+            ServiceHost = hostBuilder.Build();
             ServiceHost.Start();
         }
 
